@@ -385,7 +385,7 @@ namespace galnerix.Bioseal
 		}
 
 		[DllImport("id3Bioseal.dll", CallingConvention = CallingConvention.Cdecl)]
-		internal static extern int id3BiosealField_GetValueAsBooleanArray(IntPtr hfield, Boolean[] valueAsBooleanArray, ref int valueAsBooleanArraySize);
+		internal static extern int id3BiosealField_GetValueAsBooleanArray(IntPtr hfield, [Out] Boolean[] valueAsBooleanArray, ref int valueAsBooleanArraySize);
 		public Boolean[] ValueAsBooleanArray
 		{
 			get
