@@ -110,6 +110,9 @@ int enumValue(const char* const* names, int count, const std::string& name, int 
 extern const char* const BIOMETRIC_TYPES[22];
 
 struct Manifest { std::shared_ptr<ManifestData> m; Log log; };
+int documentText(const ManifestData* m, const char* key, const char* language, void* buf, int* size);
+int fillUserAuthentication(const ManifestData* m, void* h);
+int fillBiometricRules(const ManifestData* m, void* h);
 
 struct Extension {
     std::string name;
