@@ -5,6 +5,7 @@
 #pragma once
 #include <cstdint>
 #include <cstring>
+#include <functional>
 #include <ctime>
 #include <map>
 #include <memory>
@@ -31,6 +32,9 @@ enum {
     E_LANGUAGE = -8022, E_NOT_DECODED = -8023, E_NEED_VERIFY = -8026, E_NO_SIGNATURE = -8027,
     E_WRONG_PREFIX = -8033,
 };
+
+// FieldExtensionType.
+enum { X_NONE = 0, X_UNKNOWN = 1, X_IMAGE = 2, X_PORTRAIT = 3, X_BIOMETRIC = 4, X_COMPRESSION = 5, X_ENCRYPTION = 6 };
 
 // LogItemType.
 enum { L_INFO = 1, L_WARNING = 2, L_ERROR = 3, L_DEBUG = 4 };
@@ -139,9 +143,34 @@ Field makeField(const std::string& name, const json& value, const json& def, boo
                 std::shared_ptr<ManifestData> manifest, int tz);
 std::vector<Field> children(const Field& f);
 std::string fieldText(const Field& f);
-bool fieldHasExtension(const Field& f, int extType, const char* extName, int bioType, const char* bioFormat, bool bio);
+int fieldLabel(const Field& f, const char* language, std::string& out);
+int fieldValue(const Field& f, const char* language, std::string& out);
+typedef std::function<bool(const Extension&)> ExtensionTest;
+// Whether the field's extension, or one of its members', passes the test.
+bool anyExtension(const Field& f, const ExtensionTest& test);
+ExtensionTest biometricTest(int dataType, const char* format);
 
 struct FieldList { std::vector<Field> v; };
+
+struct DecryptionArgs {
+    std::string fieldName, input, output;
+    bool hasOutput = false;
+    Extension keys;
+};
+
+// Trust: LOTL and TSL (plain JSON), certificates and the signature checks.
+struct TslInfo {
+    bool valid = false;
+    std::string manifestUrl, crlUrl;
+    std::map<std::string, std::string> certs;
+};
+int lotlFind(const std::string& data, const char* manifestId, const std::string& iac, std::string& url, bool& isTsl);
+int tslRead(const std::string& data, TslInfo& out);
+typedef struct x509_st X509;
+std::shared_ptr<X509> parseCertificate(const std::string& data);
+void checkSignature(const std::string& message, const std::string* signature, X509* cert, X509* ca,
+                    const std::string* crlData, int result[4], Log& log);
+int fillCertificateInformation(const std::shared_ptr<X509>& cert, void* h);
 
 // Downloads through libcurl (file:// and http://localhost work).
 int download(const std::string& url, std::string& out);

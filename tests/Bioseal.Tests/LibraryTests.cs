@@ -1,7 +1,7 @@
 using galnerix.Bioseal;
 using Xunit;
 
-namespace Bioseal.Tests
+namespace galnerix.Bioseal.Tests
 {
     public class LibraryTests
     {

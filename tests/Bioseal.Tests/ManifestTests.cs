@@ -4,7 +4,7 @@ using System.Text;
 using galnerix.Bioseal;
 using Xunit;
 
-namespace Bioseal.Tests
+namespace galnerix.Bioseal.Tests
 {
     public class ManifestTests
     {
