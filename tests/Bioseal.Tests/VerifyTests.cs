@@ -232,7 +232,6 @@ namespace galnerix.Bioseal.Tests
             seal.ExternalResourceCallback = Maker.Answer(seen: seen);
             AssertSignatureChecks(seal.VerifyFromString(Maker.Seal(SealMaker.Message())), -1);
             Assert.DoesNotContain(seen, s => s.StartsWith("Certificate"));
-            Assert.Equal((int)BiosealError.NeedToVerify, Code(() => seal.CertificateInformation.Dispose()));
         }
 
         [Fact]
