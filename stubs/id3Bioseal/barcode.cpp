@@ -1,6 +1,7 @@
 // Stand-in for the native id3Bioseal library (see common.h): the barcode reader. stb_image
 // decodes the image (PNG, JPEG, BMP, PGM) and zxing-cpp reads QR Code, DataMatrix, Aztec or PDF417.
 #include "common.h"
+#define ZX_USE_UTF8
 #include <ZXing/ReadBarcode.h>
 #include <stb/stb_image.h>
 
