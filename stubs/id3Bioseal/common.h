@@ -62,6 +62,14 @@ template <class T> int outArray(const std::vector<T>& v, T* buf, int* size)
     return 0;
 }
 template <class T> int outValue(T value, T* out) { if (!out) return E_PARAM; *out = value; return 0; }
+// Bytes in, (data, size): NULL data with size 0 clears them.
+inline int inBytes(const char* data, int size, std::string& out, bool& given)
+{
+    if (size < 0 || (!data && size)) return E_PARAM;
+    out.assign(data ? data : "", size);
+    given = data != nullptr;
+    return 0;
+}
 inline std::string inStr(const char* s) { return s ? std::string(s) : std::string(); }
 
 // Handles are plain pointers to these objects.

@@ -391,10 +391,7 @@ API int id3BiosealDecryptionArgs_GetOutputData(void* h, char* data, int* size) {
 API int id3BiosealDecryptionArgs_SetOutputData(void* h, const char* data, int size)
 {
     HANDLE_OF(DecryptionArgs, a, h);
-    if (size < 0 || (!data && size)) return E_PARAM;
-    a->output.assign(data ? data : "", size);
-    a->hasOutput = data != nullptr;
-    return 0;
+    return inBytes(data, size, a->output, a->hasOutput);
 }
 
 API int id3BiosealDecryptionArgs_GetKeys(void* h, void* hkeys)

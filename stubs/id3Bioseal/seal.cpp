@@ -90,10 +90,7 @@ API int id3BiosealResourceCallbackArgs_GetOutputData(void* h, char* buf, int* si
 API int id3BiosealResourceCallbackArgs_SetOutputData(void* h, const char* data, int size)
 {
     HANDLE_OF(ResourceCallbackArgs, a, h);
-    if (size < 0 || (!data && size)) return E_PARAM;
-    a->output.assign(data ? data : "", size);
-    a->hasOutput = data != nullptr;
-    return 0;
+    return inBytes(data, size, a->output, a->hasOutput);
 }
 
 API int id3BiosealResourceCallbackArgs_Download(void* h)
