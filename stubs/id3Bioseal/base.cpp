@@ -212,10 +212,7 @@ LIFECYCLE(id3BiosealDateTimeArray, DateTimeArray)
 API int id3BiosealDateTimeArray_Get(void* h, int index, void* item)
 {
     HANDLE_OF(DateTimeArray, a, h);
-    HANDLE_OF(DateTime, t, item);
-    if (index < 0 || index >= (int)a->v.size()) return E_PARAM;
-    *t = a->v[index];
-    return 0;
+    return copyAt<DateTime>(a->v, index, item);
 }
 
 API int id3BiosealDateTimeArray_GetCount(void* h, int* count)
@@ -236,10 +233,7 @@ LIFECYCLE(id3BiosealLog, Log)
 API int id3BiosealLog_Get(void* h, int index, void* item)
 {
     HANDLE_OF(Log, l, h);
-    HANDLE_OF(LogItem, i, item);
-    if (index < 0 || index >= (int)l->v.size()) return E_PARAM;
-    *i = l->v[index];
-    return 0;
+    return copyAt<LogItem>(l->v, index, item);
 }
 
 API int id3BiosealLog_GetCount(void* h, int* count)

@@ -78,6 +78,15 @@ inline std::string inStr(const char* s) { return s ? std::string(s) : std::strin
     API int Prefix##_Initialize(void** ph) { if (!ph) return E_PARAM; *ph = new T(); return 0; } \
     API int Prefix##_Dispose(void** ph) { if (!ph || !*ph) return E_HANDLE; delete static_cast<T*>(*ph); *ph = nullptr; return 0; }
 
+// Fills the handle hitem (of type T) with element index of v: an index out of range is InvalidParameter.
+template <class T> int copyAt(const std::vector<T>& v, int index, void* hitem)
+{
+    HANDLE_OF(T, item, hitem);
+    if (index < 0 || index >= (int)v.size()) return E_PARAM;
+    *item = v[index];
+    return 0;
+}
+
 struct StringArray { std::vector<std::string> v; };
 
 struct DateTime {

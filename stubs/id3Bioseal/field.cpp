@@ -373,10 +373,7 @@ LIFECYCLE(id3BiosealFieldList, FieldList)
 API int id3BiosealFieldList_Get(void* h, int index, void* hitem)
 {
     HANDLE_OF(FieldList, l, h);
-    HANDLE_OF(Field, item, hitem);
-    if (index < 0 || index >= (int)l->v.size()) return E_PARAM;
-    *item = l->v[index];
-    return 0;
+    return copyAt<Field>(l->v, index, hitem);
 }
 
 API int id3BiosealFieldList_GetCount(void* h, int* count) { HANDLE_OF(FieldList, l, h); return outValue((int)l->v.size(), count); }

@@ -313,8 +313,5 @@ API int id3BiosealBiometricVerificationRules_GetCount(void* h, int* c) { HANDLE_
 API int id3BiosealBiometricVerificationRules_Get(void* h, int index, void* hitem)
 {
     HANDLE_OF(BiometricVerificationRules, r, h);
-    HANDLE_OF(BiometricVerificationRule, item, hitem);
-    if (index < 0 || index >= (int)r->v.size()) return E_PARAM;
-    *item = r->v[index];
-    return 0;
+    return copyAt<BiometricVerificationRule>(r->v, index, hitem);
 }

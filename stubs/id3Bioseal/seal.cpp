@@ -267,13 +267,19 @@ static int governance(Bioseal* b, const std::string& iac, TslInfo& tsl)
     return 0;
 }
 
-static int verify(Bioseal* b, std::string text)
+// Forgets the last verify; the settings stay.
+static void forget(Bioseal* b)
 {
     b->decoded = false;
     b->log.v.clear();
     b->cert.reset();
     b->manifest.reset();
     b->html.clear();
+}
+
+static int verify(Bioseal* b, std::string text)
+{
+    forget(b);
     b->result = {-1, -1, -1, -1, -1, -1, -1, -1, -1};
     while (!text.empty() && isspace((unsigned char)text.back())) text.pop_back();
 
@@ -388,11 +394,7 @@ API int id3Bioseal_VerifyFromBuffer(void* h, const char* data, int size, Verific
 API int id3Bioseal_Clear(void* h)
 {
     HANDLE_OF(Bioseal, b, h);
-    b->decoded = false;
-    b->log.v.clear();
-    b->cert.reset();
-    b->manifest.reset();
-    b->html.clear();
+    forget(b);
     return 0;
 }
 

@@ -340,8 +340,5 @@ API int id3BiosealCertificateExtensionList_GetCount(void* h, int* count) { HANDL
 API int id3BiosealCertificateExtensionList_Get(void* h, int index, void* hitem)
 {
     HANDLE_OF(CertificateExtensionList, l, h);
-    HANDLE_OF(CertificateExtension, item, hitem);
-    if (index < 0 || index >= (int)l->v.size()) return E_PARAM;
-    *item = l->v[index];
-    return 0;
+    return copyAt<CertificateExtension>(l->v, index, hitem);
 }
