@@ -57,9 +57,10 @@ bool base64Decode(const std::string& text, std::string& out)
 
 std::string dumpIndented(const json& j, const char* indentation)
 {
-    if (!indentation || !*indentation) return j.dump();
+    // Text that isn't UTF-8 (a log item quoting its input) is dumped with U+FFFD in its place.
+    if (!indentation || !*indentation) return j.dump(-1, ' ', false, json::error_handler_t::replace);
     // Strings never hold a raw tab (JSON escapes it), so leading tabs are the indentation.
-    std::string text = j.dump(1, '\t'), r;
+    std::string text = j.dump(1, '\t', false, json::error_handler_t::replace), r;
     size_t i = 0;
     while (i < text.size()) {
         size_t tabs = 0;

@@ -1,6 +1,6 @@
 // Stand-in for the native id3Bioseal library, which can't be had here. It is written from the
-// DllImport callers in src/ and laid out in shared/STANDIN.md; it is not the real library, and its
-// seal, manifest, LOTL and TSL formats are plain JSON chosen for it alone.
+// DllImport callers in src/; it is not the real library, and its seal, manifest, LOTL and TSL
+// formats are plain JSON chosen for it alone, laid out in README.md beside it.
 // This header holds the calling conventions and the objects that several parts share.
 #pragma once
 #include <cstdint>
@@ -155,6 +155,7 @@ struct Field {
     std::shared_ptr<ManifestData> manifest;
     int tz = 0;
     bool extension(Extension& out) const;
+    std::string visibility() const;  // the manifest's `visibility` text, Always when it gives none
 };
 Field makeField(const std::string& name, const json& value, const json& def, bool root,
                 std::shared_ptr<ManifestData> manifest, int tz);

@@ -80,6 +80,12 @@ bool Field::extension(Extension& out) const
     return true;
 }
 
+std::string Field::visibility() const
+{
+    if (!def.is_object() || !def.contains("visibility") || !def["visibility"].is_string()) return "Always";
+    return def["visibility"].get<std::string>();
+}
+
 bool anyExtension(const Field& f, const ExtensionTest& test)
 {
     Extension e;
@@ -307,8 +313,7 @@ API int id3BiosealField_SetTimeZoneOffset(void* h, int offset) { HANDLE_OF(Field
 API int id3BiosealField_GetVisibilityCondition(void* h, int* v)
 {
     HANDLE_OF(Field, f, h);
-    std::string name = f->def.is_object() ? f->def.value("visibility", "Always") : "Always";
-    return outValue(enumValue(VISIBILITIES, 5, name, 0), v);
+    return outValue(enumValue(VISIBILITIES, 5, f->visibility(), 0), v);
 }
 
 API int id3BiosealField_GetLocalizedLabel(void* h, const char* language, char* label, int* size)

@@ -1,5 +1,5 @@
 // Stand-in for the native id3Bioseal library (see common.h): the manifest (plain JSON, laid out in
-// shared/STANDIN.md), its extensions, user authentication and biometric verification rules.
+// README.md), its extensions, user authentication and biometric verification rules.
 #include "common.h"
 #include <fstream>
 #include <sstream>

@@ -1,5 +1,5 @@
 // Stand-in for the native id3Bioseal library (see common.h): the seal (`[PREFIX ":"] BASE32` of
-// `MESSAGE 0x1F SIGNATURE`, MESSAGE plain JSON, laid out in shared/STANDIN.md), its verify, the
+// `MESSAGE 0x1F SIGNATURE`, MESSAGE plain JSON, laid out in README.md), its verify, the
 // resources and their callback, the downloads, and the views.
 #include "common.h"
 #include <curl/curl.h>
@@ -129,6 +129,8 @@ static bool base32Decode(const std::string& text, std::string& out)
     std::string r;
     unsigned buffer = 0;
     int bits = 0;
+    size_t padding = text.find('=');
+    if (padding != std::string::npos && text.find_first_not_of('=', padding) != std::string::npos) return false;
     for (char c : text) {
         if (c == '=') break;
         int v;
@@ -606,7 +608,7 @@ API int id3Bioseal_GetHtmlView(void* h, char* buf, int* size) { HANDLE_OF(Biosea
 
 static bool visible(const Bioseal* b, const Field& f, bool userAuthenticated)
 {
-    std::string v = f.def.is_object() ? f.def.value("visibility", "Always") : "Always";
+    std::string v = f.visibility();
     if (v == "SignatureValidated") return b->result.signature == 1;
     if (v == "NotExpired") return b->result.notExpired == 1;
     if (v == "UserAuthenticated") return userAuthenticated;

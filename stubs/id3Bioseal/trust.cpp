@@ -1,6 +1,6 @@
 // Stand-in for the native id3Bioseal library (see common.h): the signature and certificate
 // checks with OpenSSL, CertificateInformation and its extensions, and the LOTL/TSL reader (plain
-// JSON, laid out in shared/STANDIN.md) that serves both Lotl and the verify.
+// JSON, laid out in README.md) that serves both Lotl and the verify.
 #include "common.h"
 #include <openssl/bio.h>
 #include <openssl/evp.h>
