@@ -142,6 +142,11 @@ struct Extension {
     const std::string* get(const std::string& key) const;
 };
 Extension makeExtension(const std::string& name, const json& def);
+// Extension's key exports, which DecryptionArgs serves over the keys it carries.
+API int id3BiosealExtension_GetKeys(void* h, void* hkeys);
+API int id3BiosealExtension_Get(void* h, const char* key, char* item, int* size);
+API int id3BiosealExtension_GetCount(void* h, int* count);
+API int id3BiosealExtension_ContainsKey(void* h, const char* key, BOOL32* result);
 struct ExtensionList { std::vector<Extension> v; };
 
 // A payload or aux node; the root's members take their type, label and extension from the

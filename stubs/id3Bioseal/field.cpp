@@ -396,26 +396,7 @@ API int id3BiosealDecryptionArgs_SetOutputData(void* h, const char* data, int si
     return inBytes(data, size, a->output, a->hasOutput);
 }
 
-API int id3BiosealDecryptionArgs_GetKeys(void* h, void* hkeys)
-{
-    HANDLE_OF(DecryptionArgs, a, h);
-    HANDLE_OF(StringArray, keys, hkeys);
-    keys->v.clear();
-    for (auto& p : a->keys.kv) keys->v.push_back(p.first);
-    return 0;
-}
-
-API int id3BiosealDecryptionArgs_Get(void* h, const char* key, char* item, int* size)
-{
-    HANDLE_OF(DecryptionArgs, a, h);
-    const std::string* value = a->keys.get(inStr(key));
-    return value ? outStr(*value, item, size) : E_ABSENT;
-}
-
-API int id3BiosealDecryptionArgs_GetCount(void* h, int* count) { HANDLE_OF(DecryptionArgs, a, h); return outValue((int)a->keys.kv.size(), count); }
-
-API int id3BiosealDecryptionArgs_ContainsKey(void* h, const char* key, BOOL32* r)
-{
-    HANDLE_OF(DecryptionArgs, a, h);
-    return outValue((BOOL32)(a->keys.get(inStr(key)) != nullptr), r);
-}
+API int id3BiosealDecryptionArgs_GetKeys(void* h, void* hkeys) { HANDLE_OF(DecryptionArgs, a, h); return id3BiosealExtension_GetKeys(&a->keys, hkeys); }
+API int id3BiosealDecryptionArgs_Get(void* h, const char* key, char* item, int* size) { HANDLE_OF(DecryptionArgs, a, h); return id3BiosealExtension_Get(&a->keys, key, item, size); }
+API int id3BiosealDecryptionArgs_GetCount(void* h, int* count) { HANDLE_OF(DecryptionArgs, a, h); return id3BiosealExtension_GetCount(&a->keys, count); }
+API int id3BiosealDecryptionArgs_ContainsKey(void* h, const char* key, BOOL32* r) { HANDLE_OF(DecryptionArgs, a, h); return id3BiosealExtension_ContainsKey(&a->keys, key, r); }
