@@ -141,7 +141,7 @@ namespace galnerix.Bioseal
 
         /// <summary>
         /// An owned rule is allocated first so the native call has a target to fill. On a nonzero
-        /// code the exception is thrown instead of returning it.
+        /// code the rule is disposed and the exception is thrown instead of returning it.
         /// </summary>
         public BiometricVerificationRule Get(int index)
         {
@@ -149,6 +149,7 @@ namespace galnerix.Bioseal
             int code = BiometricVerificationRules.id3BiosealBiometricVerificationRules_Get(handle, index, biometricVerificationRuleItem.Handle);
             if (code != 0)
             {
+                biometricVerificationRuleItem.Dispose();
                 throw new BiosealException(code);
             }
             return biometricVerificationRuleItem;

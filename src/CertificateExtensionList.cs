@@ -173,8 +173,8 @@ namespace galnerix.Bioseal
 	            index,
 	            certificateExtensionItem.Handle
             );
-            // Any nonzero code throws, and the new item is not returned.
-            if (rc != 0) throw new BiosealException(rc);
+            // Any nonzero code disposes the new item and throws.
+            if (rc != 0) { certificateExtensionItem.Dispose(); throw new BiosealException(rc); }
             return certificateExtensionItem;
         }
 

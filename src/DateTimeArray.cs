@@ -94,6 +94,7 @@ namespace galnerix.Bioseal
             Int32 result = id3BiosealDateTimeArray_Get(handle, index, dateTimeItem.Handle);
             if (result != 0)
             {
+                dateTimeItem.Dispose();
                 throw new BiosealException(result);
             }
             return dateTimeItem;

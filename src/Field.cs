@@ -654,6 +654,7 @@ namespace galnerix.Bioseal
 			Field fieldItem = new Field();
 			int returnCode = Field.id3BiosealField_Get(this.handle, keyUtf8, fieldItem.Handle);
 			if (returnCode != 0) {
+				fieldItem.Dispose();
 				throw new BiosealException(returnCode);
 			}
 
@@ -706,6 +707,7 @@ namespace galnerix.Bioseal
 			Field item = new Field();
 			int returnCode = Field.id3BiosealField_GetObjectAtIndex(this.handle, index, item.Handle);
 			if (returnCode != 0) {
+				item.Dispose();
 				throw new BiosealException(returnCode);
 			}
 

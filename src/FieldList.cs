@@ -185,8 +185,8 @@ namespace galnerix.Bioseal
 	            index,
 	            fieldItem.Handle
             );
-            // Any nonzero code throws, and the new Field is not returned.
-            if (rc != 0) throw new BiosealException(rc);
+            // Any nonzero code disposes the new Field and throws.
+            if (rc != 0) { fieldItem.Dispose(); throw new BiosealException(rc); }
             return fieldItem;
         }
 

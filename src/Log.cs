@@ -264,6 +264,7 @@ namespace galnerix.Bioseal
             int ret = id3BiosealLog_Get(this.handle, index, res.Handle);
             if (ret != 0)
             {
+                res.Dispose();
                 throw new BiosealException(ret);
             }
 

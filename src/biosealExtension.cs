@@ -371,6 +371,7 @@ namespace galnerix.Bioseal
             Int32 result = id3BiosealExtensionList_Get(handle, keyBuf, extensionItem.Handle);
             if (result != 0)
             {
+                extensionItem.Dispose();
                 throw new BiosealException(result);
             }
             return extensionItem;
