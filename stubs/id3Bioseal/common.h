@@ -22,7 +22,7 @@ using json = nlohmann::ordered_json;
 #define STANDIN_VERSION_MINOR 0
 #define STANDIN_VERSION_BUILD 0
 
-// BiosealError codes (src/Bioseal.2.cs).
+// BiosealError codes (src/BiosealTypes.cs).
 enum {
     E_SMALL = -1, E_ABSENT = -2,
     E_HANDLE = -8001, E_PARAM = -8002, E_CALLBACK = -8003, E_NOTFOUND = -8005, E_INTERNAL = -8007,
