@@ -190,13 +190,13 @@ namespace galnerix.Bioseal
         /// </summary>
         System.Collections.IList System.ComponentModel.IListSource.GetList()
         {
-            BindingList<BiometricVerificationRule> biometricVerificationRules_ = new BindingList<BiometricVerificationRule>();
+            BindingList<BiometricVerificationRule> list = new BindingList<BiometricVerificationRule>();
             int count = GetCount();
             for (int i = 0; i < count; ++i)
             {
-                biometricVerificationRules_.Add(Get(i));
+                list.Add(Get(i));
             }
-            return biometricVerificationRules_;
+            return list;
         }
     }
 

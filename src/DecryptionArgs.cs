@@ -269,13 +269,13 @@ namespace galnerix.Bioseal
             keyBuf = key != null ? Encoding.UTF8.GetBytes(key + "\0") : null;
 
             Int32 result;
-            Boolean boxResult;
-            result = id3BiosealDecryptionArgs_ContainsKey(handle, keyBuf, out boxResult);
+            Boolean containsKey;
+            result = id3BiosealDecryptionArgs_ContainsKey(handle, keyBuf, out containsKey);
             if (result != 0)
             {
                 throw new BiosealException(result);
             }
-            return boxResult;
+            return containsKey;
         }
 
         public System.Collections.IEnumerator GetEnumerator()

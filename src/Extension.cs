@@ -206,13 +206,13 @@ namespace galnerix.Bioseal
             keyBuf = key != null ? Encoding.UTF8.GetBytes(key + "\0") : null;
 
             Int32 result;
-            Boolean boxResult;
-            result = id3BiosealExtension_ContainsKey(handle, keyBuf, out boxResult);
+            Boolean containsKey;
+            result = id3BiosealExtension_ContainsKey(handle, keyBuf, out containsKey);
             if (result != 0)
             {
                 throw new BiosealException(result);
             }
-            return boxResult;
+            return containsKey;
         }
 
         public System.Collections.IEnumerator GetEnumerator()
@@ -395,13 +395,13 @@ namespace galnerix.Bioseal
             keyBuf = key != null ? Encoding.UTF8.GetBytes(key + "\0") : null;
 
             Int32 result;
-            Boolean boxResult;
-            result = id3BiosealExtensionList_ContainsKey(handle, keyBuf, out boxResult);
+            Boolean containsKey;
+            result = id3BiosealExtensionList_ContainsKey(handle, keyBuf, out containsKey);
             if (result != 0)
             {
                 throw new BiosealException(result);
             }
-            return boxResult;
+            return containsKey;
         }
 
         public void Clear()

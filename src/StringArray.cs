@@ -130,13 +130,13 @@ namespace galnerix.Bioseal
             itemBuf = item != null ? Encoding.UTF8.GetBytes(item + "\0") : null;
 
             Int32 result;
-            Boolean boxResult;
-            result = id3BiosealStringArray_Contains(handle, itemBuf, out boxResult);
+            Boolean contains;
+            result = id3BiosealStringArray_Contains(handle, itemBuf, out contains);
             if (result != 0)
             {
                 throw new BiosealException(result);
             }
-            return boxResult;
+            return contains;
         }
 
         public System.Collections.IEnumerator GetEnumerator()
