@@ -18,11 +18,12 @@ namespace galnerix.Bioseal
         private static string Describe(int errorCode)
         {
             string name = null;
-            if (errorCode == -1 || errorCode == -2 || (errorCode <= -8000 && errorCode >= -8999))
+            if (errorCode == (int)BiosealError.InsufficientBuffer || errorCode == (int)BiosealError.ObjectDoesNotExist
+                || (errorCode <= (int)BiosealError.Base && errorCode >= (int)BiosealError.Minimum))
             {
                 name = Enum.GetName(typeof(BiosealError), errorCode);
             }
-            else if (errorCode <= -100 && errorCode >= -999)
+            else if (errorCode <= (int)LicenseError.Base && errorCode >= (int)LicenseError.Minimum)
             {
                 name = Enum.GetName(typeof(LicenseError), errorCode);
             }
